@@ -370,7 +370,7 @@ namespace ActOutlookAddIn
                 if (MailItemIsCached(mailItem))
                     return;
 
-                if (HistoryRecordingOptions.GetPrimaryPreferences().ReceivedEmailHistoryType ==
+                if (OptionsWrapper.GetPrimaryPreferences().ReceivedEmailHistoryType ==
                     HistoryEmailRecordingOption.None)
                 {
                     Log.LogDebug("OutlookApplication_NewMailEx: AARcvdHistoryType = None");
@@ -408,7 +408,7 @@ namespace ActOutlookAddIn
 
                     MailItemData mailItemData = new MailItemData(this, mailItem);
                     Log.LogDebug($"OutlookItems_ItemAdd: {mailItemData.ReceivedTime} {mailItemData.Subject}, {mailItemData.Originator.EmailAddress}");
-                    if (HistoryRecordingOptions.GetPrimaryPreferences().ReceivedEmailHistoryType ==
+                    if (OptionsWrapper.GetPrimaryPreferences().ReceivedEmailHistoryType ==
                         HistoryEmailRecordingOption.None)
                     {
                         Log.LogDebug("OutlookItems_ItemAdd: AARcvdHistoryType = None");
@@ -464,7 +464,7 @@ namespace ActOutlookAddIn
             if (item.ResponseRequested && item.ResponseStatus == Outlook.OlResponseStatus.olResponseAccepted)
             {
                 var service = ServiceContainer.Current.Get<IActDatabaseService>().PrimaryDatabase.Activities;
-                ok = service.CreateActivity((object)item, HistoryRecordingOptions.GetPrimaryPreferences());
+                ok = service.CreateActivity((object)item, OptionsWrapper.GetPrimaryPreferences());
             }
             Log.EndMethod(TypeName, nameof(AddInsertedAppointmentToActivity));
             return ok;

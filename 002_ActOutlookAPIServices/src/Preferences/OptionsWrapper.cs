@@ -70,6 +70,14 @@ namespace Act.Outlook.API.Services.Preferences
             _database = database;
         }
 
+        /// <summary>
+        /// The options of the primary database.
+        /// </summary>
+        public static OptionsWrapper GetPrimaryPreferences()
+        {
+            return new OptionsWrapper(ServiceContainer.Current.Get<IActDatabaseService>().PrimaryDatabase);
+        }
+
         public bool AllowUserToUserHistoryAttachments => AsBool(AttachUserEmailsKey);
 
         public bool AdminAllowAttachUsers => AsBool(AllowUserAttachmentsKey);

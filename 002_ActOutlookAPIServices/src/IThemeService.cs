@@ -1,0 +1,11 @@
+using System;
+
+namespace Act.Outlook.API.Services
+{
+    public interface IThemeService
+    {
+        string CurrentTheme { get; }
+
+        event EventHandler<ThemeChangedEventArgs> ThemeChanged;
+    }
+}

@@ -60,7 +60,7 @@ namespace Act.WebAPI.Repository
 
         public ApiClient(string databasePath)
         {
-            _databasePath = databasePath;
+            _databasePath = Path.GetFullPath(databasePath);
         }
 
         public Task<ApiResponse<IEnumerable<UserInfo>>> UsersGetAsync(CancellationToken cancellationToken)
@@ -109,7 +109,7 @@ namespace Act.WebAPI.Repository
                 history.Id = NewId();
                 if (history.Attachment != null)
                 {
-                    var folder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(_databasePath)), "Attachments");
+                    var folder = Path.Combine(Path.GetDirectoryName(_databasePath), "Attachments");
                     Directory.CreateDirectory(folder);
                     var name = history.Id + Path.GetExtension(history.Attachment);
                     File.Copy(history.Attachment, Path.Combine(folder, name));

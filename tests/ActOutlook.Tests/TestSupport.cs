@@ -36,7 +36,7 @@ namespace ActOutlook.Tests
         public static string NewDatabase(string path = null, params (string Id, string Value)[] preferences)
         {
             path = path ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            var document = XDocument.Load("SampleDatabase.xml");
+            var document = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleDatabase.xml"));
             foreach (var (id, value) in preferences)
             {
                 var preferenceList = document.Root.Element("Preferences");
@@ -62,34 +62,60 @@ namespace ActOutlook.Tests
             Registry.SetValue($@"HKEY_CURRENT_USER\SOFTWARE\ACT\APFWOutlookAddressBooks\{ConfigurationManager.AppSettings["PrimaryDatabase"]}", "user", user);
         }
 
-        public static ActDatabase Connect(string path)
+        public static ActDatabase Connect(string path, string user = "alice")
         {
-            SetCrmUser("alice");
+            SetCrmUser(user);
             var service = new ActDatabaseService();
             service.Connect(ConfigurationManager.AppSettings["PrimaryDatabase"], path);
             return service.PrimaryDatabase;
         }
 
+        /// <summary>
+        /// Waits up to five seconds for the condition; one that throws, as reading a database file
+        /// that is being written does, counts as not yet met.
+        /// </summary>
         public static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            bool Met()
+            {
+                try
+                {
+                    return condition();
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+            for (int i = 0; i < 100 && !Met(); i++)
                 Thread.Sleep(50);
-            Assert.True(condition());
+            Assert.True(Met());
         }
     }
 
     /// <summary>
     /// Plays Outlook's part: one account, an open explorer, the add-in started and logged on with
-    /// a copy of the sample database at the address the add-in's settings name.
+    /// a copy of the sample database at the address the add-in's settings name, in a folder of
+    /// the host's own.
     /// </summary>
     internal sealed class AddInHost : IDisposable, IRibbonUI
     {
         public AddInHost(params (string Id, string Value)[] preferences)
+            : this(null, preferences)
         {
+        }
+
+        /// <summary>
+        /// prepare shapes the account's store before the logon, when the add-in reads its folders.
+        /// </summary>
+        public AddInHost(Action<Outlook.Store> prepare, params (string Id, string Value)[] preferences)
+        {
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName);
             DatabasePath = TestSupport.NewDatabase(ConfigurationManager.AppSettings["PrimaryDatabaseAddress"], preferences);
             TestSupport.SetCrmUser("alice");
             Application = new Outlook.Application();
             Store = Application.Session.Accounts.Add(TestSupport.Alice).DeliveryStore;
+            prepare?.Invoke(Store);
             Explorer = Application.Explorers.Add();
             AddIn = new ThisAddIn();
             AddIn.Startup(Application);
@@ -124,6 +150,24 @@ namespace ActOutlook.Tests
             mail.SentOn = mail.ReceivedTime = DateTime.Now;
             mail.Move(Folder(folder));
             return mail;
+        }
+
+        /// <summary>
+        /// A meeting from the organizer, answered with the status, landing in the Calendar.
+        /// </summary>
+        public Outlook.AppointmentItem Appointment(string organizer, string subject,
+            Outlook.OlResponseStatus status = Outlook.OlResponseStatus.olResponseAccepted)
+        {
+            var appointment = (Outlook.AppointmentItem)Application.CreateItem(Outlook.OlItemType.olAppointmentItem);
+            appointment.Subject = subject;
+            appointment.Organizer = organizer;
+            appointment.Start = DateTime.Today.AddDays(1).AddHours(9);
+            appointment.End = appointment.Start.AddHours(1);
+            appointment.Location = "Room 1";
+            appointment.ResponseRequested = true;
+            appointment.ResponseStatus = status;
+            appointment.Move(Folder(Outlook.OlDefaultFolders.olFolderCalendar));
+            return appointment;
         }
 
         public void Invalidate()

@@ -5,12 +5,18 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
+    [ComImport, Guid("3C6B2D4E-58A1-4F0B-9D27-6E1A0C5B7F42")]
+    public class ImportedObject
+    {
+    }
+
     /// <summary>
     /// Each concrete class derived from this one registers Unknown.Create in its own static
-    /// constructor; Mono then gives every new object an IUnknown of its own.
+    /// constructor; Mono then gives every new object an IUnknown of its own. Being the only class
+    /// that calls ImportedObject's constructor, it keeps Mono's notice that it can't resolve that
+    /// constructor as an internal call to one line a run.
     /// </summary>
-    [ComImport, Guid("3C6B2D4E-58A1-4F0B-9D27-6E1A0C5B7F42")]
-    public class ComObject
+    public abstract class ComObject : ImportedObject
     {
     }
 

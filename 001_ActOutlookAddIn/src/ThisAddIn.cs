@@ -35,13 +35,13 @@ namespace ActOutlookAddIn
             var log = services.Get<ILogSupport>();
             log.BeginMethod(TypeName, nameof(Startup));
 
-            _themeService = new ThemeService();
-            _databaseService = new ActDatabaseService();
             services.Register<ISettingsService>(new SettingsService());
+            _themeService = new ThemeService();
             services.Register<IThemeService>(_themeService);
             services.Register<ITemplateService>(new TemplateService());
             services.Register<ICoreCommandService>(new CoreCommandService());
             services.Register<IOutLookEventService>(new OutLookEventService());
+            _databaseService = new ActDatabaseService();
             services.Register<IActDatabaseService>(_databaseService);
             services.Register<IAppointmentWatcher>(new AppointmentWatcher());
 

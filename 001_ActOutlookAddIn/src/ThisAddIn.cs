@@ -31,8 +31,8 @@ namespace ActOutlookAddIn
         public void Startup(Outlook.Application application)
         {
             var services = ServiceContainer.Current;
-            services.Register<ILogSupport>(new LogSupport());
-            var log = services.Get<ILogSupport>();
+            var log = new LogSupport();
+            services.Register<ILogSupport>(log);
             log.BeginMethod(TypeName, nameof(Startup));
 
             services.Register<ISettingsService>(new SettingsService());

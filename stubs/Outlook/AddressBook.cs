@@ -13,8 +13,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         private readonly List<Recipient> _recipients = new List<Recipient>();
 
-        public int Count => _recipients.Count;
-
         /// <summary>
         /// Adds an SMTP recipient of type To; set its Type for CC or BCC.
         /// </summary>

@@ -37,6 +37,11 @@ namespace ActOutlookAddIn.Services
                         deletedIds.Add(appointment.EntryID);
                 }
             }
+            if (deletedIds.Count == 0)
+            {
+                Log.EndMethod(TypeName, nameof(ScanForDeletes));
+                return;
+            }
 
             var activities = ServiceContainer.Current.Get<IActDatabaseService>().PrimaryDatabase.Activities;
             foreach (var activity in activities.GetActivities().Result.Where(a => deletedIds.Contains(a.OutlookEntryId)))

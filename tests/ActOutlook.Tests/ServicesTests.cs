@@ -128,18 +128,27 @@ namespace ActOutlook.Tests
                 ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
                 ConfigurationFile = config
             });
-            domain.DoCallBack(WriteLogLine);
+            domain.DoCallBack(WriteLogLines);
             AppDomain.Unload(domain);
 
             var logs = Directory.Exists(folder + "/logs") ? Directory.GetFiles(folder + "/logs") : new string[0];
             Assert.Equal(files, logs.Length);
             if (files > 0)
-                Assert.Matches(@"ActOutlookAddin \* >>Type_Method\(\), ManagedThreadId: \d+ \[0x[0-9a-f]{4,}\]", File.ReadAllText(logs[0]));
+            {
+                var lines = File.ReadAllLines(logs[0]);
+                Assert.Equal(400, lines.Length);
+                Assert.All(lines, line => Assert.Matches(@"^\d{4}-\d\d-\d\dT[\d:.+-]+, ActOutlookAddin \* >>Type_Method\(\), ManagedThreadId: \d+ \[0x[0-9a-f]{4,}\], IsThreadPoolThread: \w+, IsBackground: \w+, ApartmentState: \w+$", line));
+            }
         }
 
-        private static void WriteLogLine()
+        /// <summary>
+        /// Received mail is recorded on the thread pool, so the log is written from several threads
+        /// at once.
+        /// </summary>
+        private static void WriteLogLines()
         {
-            new LogSupport().BeginMethod("Type", "Method");
+            var log = new LogSupport();
+            System.Threading.Tasks.Parallel.For(0, 400, i => log.BeginMethod("Type", "Method"));
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace Act.Outlook.API.Services.Logging
     /// </summary>
     public class Logger
     {
-        private readonly StreamWriter logStream;
+        private readonly TextWriter logStream;
 
         private readonly bool _logging;
         private readonly bool _includeThreadDetails;
@@ -56,7 +56,7 @@ namespace Act.Outlook.API.Services.Logging
             // The name has one-second resolution, so two loggers created in the same second append
             // to the same file.
             var path = Path.Combine(config_write, $"{date:yyyyMMddHHmmss}.log");
-            logStream = File.AppendText(path);
+            logStream = TextWriter.Synchronized(File.AppendText(path));
         }
 
         private bool HasSetting(string settingKey)

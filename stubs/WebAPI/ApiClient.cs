@@ -187,7 +187,8 @@ namespace Act.WebAPI.Repository
                     var result = call(_cache);
                     if (changes)
                     {
-                        using (var stream = File.Create(_databasePath))
+                        // Others may be reading the file meanwhile, as the tests do while they wait.
+                        using (var stream = new FileStream(_databasePath, FileMode.Create, FileAccess.Write, FileShare.Read))
                             Serializer.Serialize(stream, _cache);
                     }
                     return Task.FromResult(new ApiResponse<T>(result));

@@ -50,7 +50,7 @@ namespace ActOutlook.Tests
 
         public static CrmDatabase Read(string path)
         {
-            using (var stream = File.OpenRead(path))
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 return (CrmDatabase)new XmlSerializer(typeof(CrmDatabase)).Deserialize(stream);
         }
 

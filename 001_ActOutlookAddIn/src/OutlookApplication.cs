@@ -86,14 +86,14 @@ namespace ActOutlookAddIn
             // whatever the server holds.
             try
             {
-                var response = await db.RefreshServerCache();
+                var response = await db.RefreshServerCache().ConfigureAwait(false);
             }
             catch (Exception e)
             {
                 Log.LogError(e, nameof(EmailFields));
             }
 
-            var dbFields = await db.Contacts.GetContactEmailFields(db.CancellationToken);
+            var dbFields = await db.Contacts.GetContactEmailFields(db.CancellationToken).ConfigureAwait(false);
             _fields = dbFields.Select(f => f.name).ToList();
 
             Log.EndMethod(TypeName, nameof(EmailFields));
@@ -381,11 +381,13 @@ namespace ActOutlookAddIn
                 Log.LogDebug($"OutlookApplication_NewMailEx: {mailItemData.ReceivedTime} {mailItemData.Subject}, {mailItemData.Originator.EmailAddress}");
 
                 // History recording runs on the thread pool, so this handler returns at once.
-                // Exceptions inside the task are not caught by the catch below.
+                // Exceptions inside the task are not caught by the catch below; they are logged
+                // when the task fails.
                 Task.Run(() =>
                 {
                     var response = AddReceivedEmailToHistory(mailItemData);
-                });
+                    return response;
+                }).ContinueWith(t => Log.LogError(t.Exception.InnerException, nameof(OutlookApplication_NewMailEx)), TaskContinuationOptions.OnlyOnFaulted);
 
                 Log.LogDebug($"<<OutlookApplication_NewMailEx({m_Application.GetHashCode()})");
             }
@@ -417,7 +419,8 @@ namespace ActOutlookAddIn
                     // As in NewMailEx, recording is handed to the thread pool. The early return
                     // means the closing debug line is logged only for appointments and other
                     // items.
-                    Task.Run<bool>(async () => { return await AddReceivedEmailToHistory(mailItemData); });
+                    Task.Run<bool>(async () => { return await AddReceivedEmailToHistory(mailItemData); })
+                        .ContinueWith(t => Log.LogError(t.Exception.InnerException, nameof(OutlookItems_ItemAdd)), TaskContinuationOptions.OnlyOnFaulted);
                     return;
                 }
                 else
@@ -760,7 +763,7 @@ namespace ActOutlookAddIn
                     this.Application.GetObjectReference(mailItem, Outlook.OlReferenceType.olWeak),
                     EmailEntryIdCacheEvictionPolicy) != null)
                 {
-                    Log.LogDebug($"MailItemCached * {entryId} {mailItem.Subject} {mailItem.HTMLBody.Take(30)} ({mailItem.Size}) already cached");
+                    Log.LogDebug($"MailItemCached * {entryId} {mailItem.Subject} {new string(mailItem.HTMLBody.Take(30).ToArray())} ({mailItem.Size}) already cached");
                     success = true;
                 }
             }

@@ -47,6 +47,7 @@ namespace Act.Outlook.API.Services
             if (regkey == null)
                 return;
             object value = regkey.GetValue("UI Theme");
+            regkey.Close();
             if (value != null)
             {
                 // The value is taken as a DWORD; any other type throws InvalidCastException here.

@@ -49,7 +49,8 @@ namespace Microsoft.Office.Interop.Outlook
         internal void Add(OutlookItem item)
         {
             Items.Add(item);
-            if (this == Store.GetDefaultFolder(OlDefaultFolders.olFolderInbox))
+            // By id: under Mono, this is not the reference that the store hands out.
+            if (EntryID == Store.GetDefaultFolder(OlDefaultFolders.olFolderInbox).EntryID)
                 Store.Application.OnNewMailEx(item.EntryID);
         }
     }

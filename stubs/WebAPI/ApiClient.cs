@@ -172,9 +172,12 @@ namespace Act.WebAPI.Repository
             return Answer(cancellationToken, change, true);
         }
 
+        /// <summary>
+        /// Answers on the thread pool, as the real client's calls complete later, over the network.
+        /// </summary>
         private Task<ApiResponse<T>> Answer<T>(CancellationToken cancellationToken, Func<CrmDatabase, T> call, bool changes)
         {
-            try
+            return Task.Run(() =>
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 lock (_lock)
@@ -191,13 +194,9 @@ namespace Act.WebAPI.Repository
                         using (var stream = new FileStream(_databasePath, FileMode.Create, FileAccess.Write, FileShare.Read))
                             Serializer.Serialize(stream, _cache);
                     }
-                    return Task.FromResult(new ApiResponse<T>(result));
+                    return new ApiResponse<T>(result);
                 }
-            }
-            catch (Exception e)
-            {
-                return Task.FromException<ApiResponse<T>>(e);
-            }
+            });
         }
 
         private static string NewId()

@@ -37,7 +37,15 @@ namespace ActOutlook.Tests
         {
             using (var host = new AddInHost())
             {
-                host.Mail(SentItems, TestSupport.Alice, "Offer", "carol@client.com", "bob@example.com", TestSupport.Alice, "new@client.com");
+                // Outlook raises the event on its UI thread, which runs what is posted to it only
+                // once the handler has returned.
+                var uiThread = new Thread(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(new UiThreadContext());
+                    host.Mail(SentItems, TestSupport.Alice, "Offer", "carol@client.com", "bob@example.com", TestSupport.Alice, "new@client.com");
+                }) { IsBackground = true };
+                uiThread.Start();
+                Assert.True(uiThread.Join(5000));
                 var history = Assert.Single(host.Database.Histories);
                 Assert.Equal(new[] { "c-carol" }, history.ContactIds);
                 Assert.Equal("Sent", history.Origination);
@@ -47,6 +55,16 @@ namespace ActOutlook.Tests
             {
                 host.Mail(SentItems, TestSupport.Alice, "Offer", "carol@client.com", "bob@example.com", TestSupport.Alice);
                 Assert.Equal(new[] { "c-alice", "c-bob", "c-carol" }, Assert.Single(host.Database.Histories).ContactIds.OrderBy(id => id));
+            }
+        }
+
+        /// <summary>
+        /// What is posted waits for the thread, which the test holds in the handler to the end.
+        /// </summary>
+        private class UiThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
             }
         }
 

@@ -99,6 +99,9 @@ namespace ActOutlook.Tests
                 Assert.Equal(MailItemRootFolder.Unknown, unsent.MailItemRootFolder);
                 Assert.Contains(FlagsTag + ": 1", File.ReadAllText(unsent.MSGFileName));
                 Assert.Equal(9, draft.PropertyAccessor.GetProperty(FlagsTag));
+                var flagless = host.Mail(Outlook.OlDefaultFolders.olFolderOutbox, TestSupport.Alice, "Flagless", "dave@client.com");
+                flagless.Sent = false;
+                Assert.Contains("Subject: Flagless", File.ReadAllText(new MailItemData(app, flagless).MSGFileName));
             }
         }
 

@@ -45,6 +45,7 @@ namespace ActOutlook.Tests
         {
             var id = Guid.NewGuid().ToString();
             new TemplateService().Save(new TemplateDescription { Id = id, Name = "Welcome" }, "<p>Hello</p>");
+            new TemplateService().Save(new TemplateDescription { Id = Guid.NewGuid().ToString(), Name = "Reminder" }, "<p>Soon</p>");
 
             var templates = new TemplateService();
             Assert.Equal("Welcome", templates.GetTemplates().Single(t => t.Id == id).Name);
@@ -143,12 +144,14 @@ namespace ActOutlook.Tests
 
         /// <summary>
         /// Received mail is recorded on the thread pool, so the log is written from several threads
-        /// at once.
+        /// at once; two loggers made in the same second share its file.
         /// </summary>
         private static void WriteLogLines()
         {
-            var log = new LogSupport();
-            System.Threading.Tasks.Parallel.For(0, 400, i => log.BeginMethod("Type", "Method"));
+            while (DateTime.Now.Millisecond > 500)
+                System.Threading.Thread.Sleep(10);
+            var logs = new[] { new LogSupport(), new LogSupport() };
+            System.Threading.Tasks.Parallel.For(0, 400, i => logs[i % 2].BeginMethod("Type", "Method"));
         }
 
         [Fact]

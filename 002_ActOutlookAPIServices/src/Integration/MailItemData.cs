@@ -73,6 +73,9 @@ namespace Act.Outlook.API.Services.Integration
                     su.SetProperty(PR_MESSAGE_FLAGS, flags);
                 } catch(Exception e){
                     _log.LogDebug($"MailItemData * failed setting PR_UNSENT {e.Message}");
+                    // The copy is then saved without the flag change.
+                    if (!File.Exists(MSGFileName))
+                        m.SaveAs(MSGFileName);
                 }finally
                 {
                     _ReleaseComObject(su);
@@ -86,9 +89,10 @@ namespace Act.Outlook.API.Services.Integration
             }
             
             EntryID = m.EntryID;
-            var _parentEntryID = ((Folder)m.Parent).EntryID;
+            var _parentEntryID = itemFolder.EntryID;
             _log.LogDebug("_parentEntryID ID" + _parentEntryID) ;
-            _log.LogDebug("m.parent Name" + ((Folder)m.Parent).Name);
+            _log.LogDebug("m.parent Name" + itemFolder.Name);
+            _ReleaseComObject(itemFolder);
             _log.LogDebug($"Root Folder - {MailItemRootFolder}");
             _log.LogDebug("m.ReceivedTime" + m.ReceivedTime.ToShortTimeString());
             _log.LogDebug("m.SentOn" + m.SentOn.ToShortTimeString());

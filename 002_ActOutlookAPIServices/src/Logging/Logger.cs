@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -14,6 +15,8 @@ namespace Act.Outlook.API.Services.Logging
     public class Logger
     {
         private readonly TextWriter logStream;
+        // One writer per log file, shared by the loggers that write to it.
+        private static readonly Dictionary<string, TextWriter> Writers = new Dictionary<string, TextWriter>();
 
         private readonly bool _logging;
         private readonly bool _includeThreadDetails;
@@ -54,9 +57,13 @@ namespace Act.Outlook.API.Services.Logging
 
             var date = DateTime.Now;
             // The name has one-second resolution, so two loggers created in the same second append
-            // to the same file.
+            // to the same file, through the same writer.
             var path = Path.Combine(config_write, $"{date:yyyyMMddHHmmss}.log");
-            logStream = TextWriter.Synchronized(File.AppendText(path));
+            lock (Writers)
+            {
+                if (!Writers.TryGetValue(path, out logStream))
+                    Writers.Add(path, logStream = TextWriter.Synchronized(File.AppendText(path)));
+            }
         }
 
         private bool HasSetting(string settingKey)

@@ -43,6 +43,7 @@ namespace Act.Outlook.API.Services.Templates
         {
             // Matches by Id: an existing entry takes the new name and description, otherwise the
             // passed object itself is added and kept.
+            Ensure();
             var template = _descriptions.FirstOrDefault(d => d.Id == description.Id);
             if (template != null)
             {

@@ -490,8 +490,8 @@ namespace ActOutlookAddIn
             if (selected != null)
             {
                 MailItemData mailItemData = new MailItemData(this, selected);
-                var eventQ = ServiceContainer.Current.Get<IOutLookEventService>();
-                eventQ.SetActiveMailItem(mailItemData);
+                var eventService = ServiceContainer.Current.Get<IOutLookEventService>();
+                eventService.SetActiveMailItem(mailItemData);
             }
         }
 

@@ -7,10 +7,10 @@ namespace Act.Outlook.API.Services.Integration
 {
     public static class Extensions
     {
-        private const string SmtpPropperty = "http://schemas.microsoft.com/mapi/proptag/0x39FE001E";
+        private const string SmtpProperty = "http://schemas.microsoft.com/mapi/proptag/0x39FE001E";
         /// <summary>
         /// Resolves an SMTP address. Order: the Exchange user's primary address, then the property
-        /// named by SmtpPropperty, then the raw Address. A null entry gives an empty string.
+        /// named by SmtpProperty, then the raw Address. A null entry gives an empty string.
         /// </summary>
         public static string GetEmailAddress(this AddressEntry sender)
         {
@@ -19,7 +19,7 @@ namespace Act.Outlook.API.Services.Integration
                 return string.Empty;
             }
 
-            var actNumber = "";
+            var emailAddress = "";
             if (sender.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry || sender.AddressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry)
             {
                 try
@@ -34,28 +34,28 @@ namespace Act.Outlook.API.Services.Integration
                 {
                     // A failed Exchange lookup is not an error. Resolution falls through to the
                     // property lookup.
-                    actNumber = "";
+                    emailAddress = "";
                 }
             }
-            if (!string.IsNullOrEmpty(actNumber))
+            if (!string.IsNullOrEmpty(emailAddress))
             {
-                return actNumber;
+                return emailAddress;
             }
             try
             {
-                actNumber = sender.PropertyAccessor.GetProperty(SmtpPropperty) as string;
+                emailAddress = sender.PropertyAccessor.GetProperty(SmtpProperty) as string;
             }
             catch
             {
 
             }
 
-            if (string.IsNullOrEmpty(actNumber))
+            if (string.IsNullOrEmpty(emailAddress))
             {
-                actNumber = sender.Address;
+                emailAddress = sender.Address;
             }
 
-            return actNumber;
+            return emailAddress;
         }
 
         /// <summary>

@@ -60,17 +60,17 @@ namespace Act.Outlook.API.Services.Integration
             // is written back right after SaveAs, so only the saved file carries the change.
             if (!m.Sent)
             {
-                var su = m.PropertyAccessor;
+                var propertyAccessor = m.PropertyAccessor;
                 try
                 {
                     _log.LogDebug("MailItemData set PR_MESSAGE_FLAGS");
-                    var flags = (int)su.GetProperty(PR_MESSAGE_FLAGS);
+                    var flags = (int)propertyAccessor.GetProperty(PR_MESSAGE_FLAGS);
                     _log.LogDebug($"MailItemData flags = {flags}");
-                    su.SetProperty(PR_MESSAGE_FLAGS, flags -8);
-                    var fla = (int)su.GetProperty(PR_MESSAGE_FLAGS);
-                    _log.LogDebug($"MailItemData flags after = {fla}");
+                    propertyAccessor.SetProperty(PR_MESSAGE_FLAGS, flags -8);
+                    var flagsAfter = (int)propertyAccessor.GetProperty(PR_MESSAGE_FLAGS);
+                    _log.LogDebug($"MailItemData flags after = {flagsAfter}");
                     m.SaveAs(MSGFileName);
-                    su.SetProperty(PR_MESSAGE_FLAGS, flags);
+                    propertyAccessor.SetProperty(PR_MESSAGE_FLAGS, flags);
                 } catch(Exception e){
                     _log.LogDebug($"MailItemData * failed setting PR_UNSENT {e.Message}");
                     // The copy is then saved without the flag change.
@@ -78,7 +78,7 @@ namespace Act.Outlook.API.Services.Integration
                         m.SaveAs(MSGFileName);
                 }finally
                 {
-                    _ReleaseComObject(su);
+                    _ReleaseComObject(propertyAccessor);
                 }
                 
             }
@@ -89,8 +89,8 @@ namespace Act.Outlook.API.Services.Integration
             }
             
             EntryID = m.EntryID;
-            var _parentEntryID = itemFolder.EntryID;
-            _log.LogDebug("_parentEntryID ID" + _parentEntryID) ;
+            var parentEntryID = itemFolder.EntryID;
+            _log.LogDebug("_parentEntryID ID" + parentEntryID) ;
             _log.LogDebug("m.parent Name" + itemFolder.Name);
             _ReleaseComObject(itemFolder);
             _log.LogDebug($"Root Folder - {MailItemRootFolder}");
@@ -104,13 +104,13 @@ namespace Act.Outlook.API.Services.Integration
             {
                 // Sent is checked before Inbox. SentOn is set only for Sent items and otherwise
                 // keeps the default DateTime value.
-                if (acct.SentFolderTreeIds.Contains(_parentEntryID))
+                if (acct.SentFolderTreeIds.Contains(parentEntryID))
                 {
 
                     MailItemRootFolder = MailItemRootFolder.Sent;
                     SentOn = GetDateValue(m.SentOn);
                 }
-                else if (acct.InboxFolderTreeIds.Contains(_parentEntryID))
+                else if (acct.InboxFolderTreeIds.Contains(parentEntryID))
                 {
                     MailItemRootFolder = MailItemRootFolder.Inbox;
                 }

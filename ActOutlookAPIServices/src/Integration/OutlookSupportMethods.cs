@@ -16,51 +16,51 @@ namespace Act.Outlook.API.Services.Integration
         /// </summary>
         public static RecipientInfo GetSenderEmail(IOutlookApplication outlookApplication, MailItem m, ILogSupport Log)
         {
-            string innerclassstrsmtp = "";
-            string innerclassstrname = "";
-            RecipientInfo returninfo;
+            string senderAddress = "";
+            string senderName = "";
+            RecipientInfo recipientInfo;
             try
             {
                 Log.LogDebug("m.SenderEmailAddress: " + m.SenderEmailAddress);
-                innerclassstrsmtp = m.SenderEmailAddress;
+                senderAddress = m.SenderEmailAddress;
 
                 Log.LogDebug("m.SenderName: " + m.SenderName);
-                innerclassstrname = m.SenderName;
+                senderName = m.SenderName;
 
                 Log.LogDebug("m.SenderEmailType: " + m.SenderEmailType);
                 // SMTP senders are taken as-is. Other types are resolved through the address entry
                 // so that an SMTP address comes out.
                 if (m.SenderEmailType == "SMTP")
                 {
-                    returninfo = new RecipientInfo(innerclassstrsmtp, innerclassstrname);
+                    recipientInfo = new RecipientInfo(senderAddress, senderName);
                 }
                 else
                 {
 
-                    AddressEntry addressEntryinner = null;
+                    AddressEntry addressEntry = null;
                     Log.LogDebug("m.Sender: " + m.Sender);
-                    addressEntryinner = m.Sender;
-                    if (addressEntryinner == null)
+                    addressEntry = m.Sender;
+                    if (addressEntry == null)
                     {
                         Log.LogDebug("addressEntry == null ");
                         // With no Sender entry, a recipient is built from the raw address string
                         // and resolved instead.
-                        addressEntryinner = outlookApplication.CreateRecipient(innerclassstrsmtp).AddressEntry;
+                        addressEntry = outlookApplication.CreateRecipient(senderAddress).AddressEntry;
                     }
 
                     // First throws if nothing comes back, for example from a list of 100 or more
                     // members or an unhandled entry type. The catch below turns that into an empty
                     // result.
-                    returninfo = DeconstructAddressEntry(addressEntryinner, Log).First();
+                    recipientInfo = DeconstructAddressEntry(addressEntry, Log).First();
 
                 }
             }
             catch (Exception e)
             {
                 Log.LogDebug("GetSenderEmail Fail:" + e.Message.ToString() + e.StackTrace);
-                returninfo = new RecipientInfo();
+                recipientInfo = new RecipientInfo();
             }
-            return returninfo;
+            return recipientInfo;
         }
 
         /// <summary>

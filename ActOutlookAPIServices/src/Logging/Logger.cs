@@ -38,13 +38,13 @@ namespace Act.Outlook.API.Services.Logging
 
             // LogPath from app settings takes precedence over the per-user local application data
             // folder.
-            var config_write = HasSetting("LogPath") ? ConfigurationManager.AppSettings["LogPath"] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"ActOutlookAddIn");
+            var logFolder = HasSetting("LogPath") ? ConfigurationManager.AppSettings["LogPath"] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"ActOutlookAddIn");
 
-            if (!Directory.Exists(config_write))
+            if (!Directory.Exists(logFolder))
             {
                 try
                 {
-                    Directory.CreateDirectory(config_write);
+                    Directory.CreateDirectory(logFolder);
                 }
                 catch (Exception)
                 {
@@ -58,7 +58,7 @@ namespace Act.Outlook.API.Services.Logging
             var date = DateTime.Now;
             // The name has one-second resolution, so two loggers created in the same second append
             // to the same file, through the same writer.
-            var path = Path.Combine(config_write, $"{date:yyyyMMddHHmmss}.log");
+            var path = Path.Combine(logFolder, $"{date:yyyyMMddHHmmss}.log");
             lock (Writers)
             {
                 if (!Writers.TryGetValue(path, out logStream))

@@ -119,10 +119,10 @@ namespace Act.Outlook.API.Services.Preferences
         {
             get
             {
-                var userInfo = _database.Users?.CurrentUserInfo?.Id;
-                if (!String.IsNullOrEmpty(userInfo))
+                var userId = _database.Users?.CurrentUserInfo?.Id;
+                if (!String.IsNullOrEmpty(userId))
                 {
-                    return userInfo.ToUpper();
+                    return userId.ToUpper();
                 }
                 _log.LogDebug("CurrentUserId Accessed while null or empty.");
                 return String.Empty;
@@ -174,7 +174,7 @@ namespace Act.Outlook.API.Services.Preferences
             _log.LogDebug($"AsHistoryEmailRecordingOption * {optionKey}");
             // Invalid is returned only when reading throws; a missing key parses the empty string,
             // which fails and yields the enum's default value.
-            var spref = HistoryEmailRecordingOption.Invalid;
+            var option = HistoryEmailRecordingOption.Invalid;
             try
             {
                 var temp = String.Empty;
@@ -182,14 +182,14 @@ namespace Act.Outlook.API.Services.Preferences
                 {
                     temp = preferenceService.Preferences[optionKey].Value.ToString();
                 }
-                Enum.TryParse(temp, true, out spref);
-                _log.LogDebug($"AsHistoryEmailRecordingOption * result {spref.ToString()}");
+                Enum.TryParse(temp, true, out option);
+                _log.LogDebug($"AsHistoryEmailRecordingOption * result {option.ToString()}");
             }
             catch(Exception ex) 
             {
                 _log.LogDebug($"AsHistoryEmailRecordingOption * failed {ex.Message}");
             }
-            return spref;
+            return option;
         }
         private HistoryContactsOption AsHistoryContactsOption(string optionKey)
         {
@@ -198,43 +198,43 @@ namespace Act.Outlook.API.Services.Preferences
 
             // From is kept for a missing key; a stored value that fails to parse gives the enum's
             // default value, since TryParse overwrites it.
-            var incomingOption = HistoryContactsOption.From;
+            var contactsOption = HistoryContactsOption.From;
             try
             {
                 if (preferencesService.Preferences.ContainsKey(optionKey))
-                    Enum.TryParse(preferencesService.Preferences[optionKey].Value.ToString(), true, out incomingOption);
+                    Enum.TryParse(preferencesService.Preferences[optionKey].Value.ToString(), true, out contactsOption);
 
-                _log.LogDebug($"AsHistoryContactsOption * result {incomingOption.ToString()}");
+                _log.LogDebug($"AsHistoryContactsOption * result {contactsOption.ToString()}");
             }
             catch(Exception ex)
             {
                 _log.LogDebug($"AsHistoryContactsOption * failed {ex.Message}");
             }
 
-            return incomingOption;
+            return contactsOption;
         }
 
         private bool AsBool(string optionKey)
         {
             _log.LogDebug($"AsBool * {optionKey}");
             var preferenceService = _database.Preferences;
-            var isPrivate = false;
+            var result = false;
             try
             {
                 if (preferenceService.Preferences.ContainsKey(optionKey))
                 {
                     // Only "true" in any letter case counts; a missing key, other text or an
                     // exception such as a null value gives false.
-                    isPrivate = preferenceService.Preferences[optionKey].Value.ToString().ToUpper() == "TRUE";
+                    result = preferenceService.Preferences[optionKey].Value.ToString().ToUpper() == "TRUE";
                 }
-                _log.LogDebug($"AsBool * result {isPrivate.ToString().ToUpper()}");
+                _log.LogDebug($"AsBool * result {result.ToString().ToUpper()}");
             }
             catch(Exception ex)
             {
                 _log.LogDebug($"AsBool * failed {ex.Message}");
 
             }
-            return isPrivate;
+            return result;
         }
     }
 }

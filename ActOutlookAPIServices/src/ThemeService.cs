@@ -55,7 +55,7 @@ namespace Act.Outlook.API.Services
                 if (lastTheme != currentTheme)
                 {
                     var oldTheme = currentTheme;
-                    currentTheme = (int)lastTheme;
+                    currentTheme = lastTheme;
                     //report theme change event
                     ThemeChanged?.Invoke(this, new ThemeChangedEventArgs(GetThemeName(oldTheme), GetThemeName(currentTheme)));
                 }

@@ -86,7 +86,7 @@ namespace ActOutlookAddIn
             // whatever the server holds.
             try
             {
-                var response = await db.RefreshServerCache().ConfigureAwait(false);
+                await db.RefreshServerCache().ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -346,7 +346,7 @@ namespace ActOutlookAddIn
                 MailItemData mailItemData = new MailItemData(this, mail);
                 Log.LogDebug($"OutlookApplication_ItemSend: {mailItemData.SentOn} {mailItemData.Subject}, {mailItemData.Originator.EmailAddress}");
 
-                bool success = AddSentEmailToHistory(mailItemData);
+                AddSentEmailToHistory(mailItemData);
                 Log.LogDebug($"<<OutlookApplication_ItemSend({m_Application.GetHashCode()}, {item.GetHashCode()}");
             }
             catch (Exception e)
@@ -383,11 +383,8 @@ namespace ActOutlookAddIn
                 // History recording runs on the thread pool, so this handler returns at once.
                 // Exceptions inside the task are not caught by the catch below; they are logged
                 // when the task fails.
-                Task.Run(() =>
-                {
-                    var response = AddReceivedEmailToHistory(mailItemData);
-                    return response;
-                }).ContinueWith(t => Log.LogError(t.Exception.InnerException, nameof(OutlookApplication_NewMailEx)), TaskContinuationOptions.OnlyOnFaulted);
+                Task.Run(() => AddReceivedEmailToHistory(mailItemData))
+                    .ContinueWith(t => Log.LogError(t.Exception.InnerException, nameof(OutlookApplication_NewMailEx)), TaskContinuationOptions.OnlyOnFaulted);
 
                 Log.LogDebug($"<<OutlookApplication_NewMailEx({m_Application.GetHashCode()})");
             }
@@ -419,7 +416,7 @@ namespace ActOutlookAddIn
                     // As in NewMailEx, recording is handed to the thread pool. The early return
                     // means the closing debug line is logged only for appointments and other
                     // items.
-                    Task.Run<bool>(async () => { return await AddReceivedEmailToHistory(mailItemData); })
+                    Task.Run(() => AddReceivedEmailToHistory(mailItemData))
                         .ContinueWith(t => Log.LogError(t.Exception.InnerException, nameof(OutlookItems_ItemAdd)), TaskContinuationOptions.OnlyOnFaulted);
                     return;
                 }
@@ -467,7 +464,7 @@ namespace ActOutlookAddIn
             if (item.ResponseRequested && item.ResponseStatus == Outlook.OlResponseStatus.olResponseAccepted)
             {
                 var service = ServiceContainer.Current.Get<IActDatabaseService>().PrimaryDatabase.Activities;
-                ok = service.CreateActivity((object)item, OptionsWrapper.GetPrimaryPreferences());
+                ok = service.CreateActivity(item, OptionsWrapper.GetPrimaryPreferences());
             }
             Log.EndMethod(TypeName, nameof(AddInsertedAppointmentToActivity));
             return ok;
@@ -507,7 +504,7 @@ namespace ActOutlookAddIn
             Log.LogDebug(">>AddSentEmailToHistory");
 
             IPreferenceService preferences = database.Preferences;
-            var historyRecordingOption = (HistoryEmailRecordingOption)Enum.ToObject(typeof(HistoryEmailRecordingOption), preferences.HistoryRecordOption);
+            var historyRecordingOption = (HistoryEmailRecordingOption)preferences.HistoryRecordOption;
             if (historyRecordingOption == HistoryEmailRecordingOption.None)
             {
                 return true;
@@ -524,7 +521,7 @@ namespace ActOutlookAddIn
             }
             catch(System.Exception ex)
             {
-                Log.LogDebug("Error GetCurrentOutlookUserEmail(): "+ex.Message.ToString()+ex.StackTrace);
+                Log.LogDebug("Error GetCurrentOutlookUserEmail(): "+ex.Message+ex.StackTrace);
             }
 
             // The sender is looked up like any recipient, unless the sender is the current Outlook
@@ -563,7 +560,7 @@ namespace ActOutlookAddIn
 
             if (contacts.Count > 0)
             {
-                Log.LogDebug($"AddSentEmailToHistory * contacts {emails.Count()}");
+                Log.LogDebug($"AddSentEmailToHistory * contacts {emails.Count}");
 
                 bool isPrivate = preferences.IsHistoryPrivate;
 

@@ -166,7 +166,7 @@ namespace Act.Outlook.API.Services.Integration
             }
             catch(Exception e)
             {
-                _log.LogDebug("MailItemData.RemoveAllImageNotes error: " + e.Message.ToString());
+                _log.LogDebug("MailItemData.RemoveAllImageNotes error: " + e.Message);
             }
             return html;
         }

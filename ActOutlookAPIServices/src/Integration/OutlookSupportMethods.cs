@@ -57,7 +57,7 @@ namespace Act.Outlook.API.Services.Integration
             }
             catch (Exception e)
             {
-                Log.LogDebug("GetSenderEmail Fail:" + e.Message.ToString() + e.StackTrace);
+                Log.LogDebug("GetSenderEmail Fail:" + e.Message + e.StackTrace);
                 recipientInfo = new RecipientInfo();
             }
             return recipientInfo;
@@ -112,7 +112,7 @@ namespace Act.Outlook.API.Services.Integration
                 }
                 catch (Exception e)
                 {
-                    Log.LogDebug("DeconstructAddressEntry: error" + e.Message.ToString() + e.StackTrace);
+                    Log.LogDebug("DeconstructAddressEntry: error" + e.Message + e.StackTrace);
                 }
 
                 //recursive part
